@@ -1,0 +1,28 @@
+using System.ComponentModel;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Publishing;
+
+namespace METATagsGenerator
+{
+    [DefaultProperty("Text")]
+    [ToolboxData("<{0}:LastModifiedDate runat=server></{0}:LastModifiedDate>")]
+    public class LastModifiedDate : WebControl
+    {
+        protected override void Render(HtmlTextWriter output)
+        {
+            SPContext _siteContext = SPContext.Current;
+            PublishingPage publishingPage = PublishingPage.GetPublishingPage(_siteContext.ListItem);
+
+            if (publishingPage != null)
+            {
+                
+                string num = publishingPage.LastModifiedDate.ToString("yyyy-MM-dd");
+
+                output.Write(num);
+
+            }//end if (publishingPage != null)
+        }//end method
+    }//end class
+}//end namespace
