@@ -104,19 +104,19 @@ namespace LorveLix
                                 try
                                 {
                                     if (splist[i].ToString() == "Name")
-                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><a href = '" + SPHttpUtility.HtmlUrlAttributeEncode(bweb.Url + "/" + listC.Title + "/" + listItem[i].ToString()) + "'>" + SPHttpUtility.HtmlEncode(listItem[i].ToString()) + "</a></td>";
+                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><a href = '" + SPHttpUtility.HtmlUrlAttributeEncode(bweb.Url + "/" + listC.Title + "/" + listItem[splist[i]].ToString()) + "'>" + SPHttpUtility.HtmlEncode(listItem[splist[i]].ToString()) + "</a></td>";
                                     else if (splist[i].ToString() == "Type")
-                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><Img Src= '" + getDocIconUrl(listItem[i].ToString()) + "'></Img></td>";
+                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><Img Src= '" + getDocIconUrl(listItem[splist[i]].ToString()) + "'></Img></td>";
                                     else if ((splist[i].ToString() == "Modified By") || (splist[i].ToString() == "Created By"))
-                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><a href = '/_layouts/userdisp.aspx?ID=" + SPHttpUtility.UrlKeyValueEncode(listItem[i].ToString().Substring(0, listItem[i].ToString().IndexOf('#') - 1)) + "'>" + SPHttpUtility.HtmlEncode(listItem[splist[i]].ToString().Substring(listItem[splist[i]].ToString().IndexOf('#') + 1)) + "</a></td>";
+                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><a href = '/_layouts/userdisp.aspx?ID=" + SPHttpUtility.UrlKeyValueEncode(listItem[splist[i]].ToString().Substring(0, listItem[splist[i]].ToString().IndexOf('#') - 1)) + "'>" + SPHttpUtility.HtmlEncode(listItem[splist[i]].ToString().Substring(listItem[splist[i]].ToString().IndexOf('#') + 1)) + "</a></td>";
                                     else if ((splist[i].ToString() == "URL") )
-                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><a href = '" + SPHttpUtility.HtmlUrlAttributeEncode(listItem["URLwMenu"].ToString().Substring(0, listItem["URLwMenu"].ToString().IndexOf(',') - 1)) + "'>" + SPHttpUtility.HtmlEncode(listItem["URLwMenu"].ToString().Substring(listItem["URLwMenu"].ToString().IndexOf(',') + 1)) + "</a></td>";
+                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><a href = '" + SPHttpUtility.HtmlUrlAttributeEncode(listItem["URLwMenu"].ToString().Substring(0, listItem["URLwMenu"].ToString().IndexOf(','))) + "'>" + SPHttpUtility.HtmlEncode(listItem["URLwMenu"].ToString().Substring(listItem["URLwMenu"].ToString().IndexOf(',') + 1)) + "</a></td>";
                                     else if ((splist[i].ToString() == "Recurrence"))
                                         strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><Img Src= '/_layouts/images/recur.gif'></Img></td>";
                                     else if ((splist[i].ToString() == "Attachments"))
                                         strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'><Img Src= '/_layouts/images/attach.gif'></Img></td>";
                                     else
-                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'>" + SPHttpUtility.HtmlEncode(listItem[i].ToString()) + "</td>";
+                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'>" + SPHttpUtility.HtmlEncode(listItem[splist[i]].ToString()) + "</td>";
                                 }
                                 catch { }
                             }
