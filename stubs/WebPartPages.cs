@@ -4,9 +4,10 @@ using System.Web.UI;
 
 namespace Microsoft.SharePoint.WebPartPages
 {
+    /// <summary>Renders through RenderWebPart alone: outside a zone a web part has no chrome.</summary>
     public class WebPart : System.Web.UI.WebControls.WebParts.WebPart
     {
-        protected override void RenderContents(HtmlTextWriter writer)
+        protected override void Render(HtmlTextWriter writer)
         {
             RenderWebPart(writer);
         }
