@@ -122,5 +122,16 @@ namespace Tests
             Assert.Contains("<tr><td>System.ArgumentException", display);
             Assert.DoesNotContain("txtXHtml", display);
         }
+
+        [Fact]
+        public void FieldControlFailsOnATemplateWithoutTxtXHtml()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "clf20-web-" + Guid.NewGuid().ToString("N"));
+            PageHost host = PageHost.Start(Path.Combine(root, "web"), typeof(PageHost));
+            string template = Path.Combine(root, "web", "_controltemplates", "XHtmlFieldControl.ascx");
+            File.WriteAllText(template, File.ReadAllText(template).Replace("txtXHtml", "other"));
+            host.Setup(root);
+            Assert.Contains("txtXHtml is null. Corrupted XHtmlFieldControl.ascx file.", host.Get("Default.aspx", ""));
+        }
     }
 }
