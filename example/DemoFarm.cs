@@ -96,7 +96,7 @@ namespace Example
             fields.Add(new XHtmlField(fields, "XHtml"));
             SPListItem page = new SPListItem(fields) { ContentType = pageType };
             page["Title"] = " Welcome ";
-            page["meta_dc.description"] = "Welcome page of the demo site";
+            page["meta_dc.description"] = "Welcome page of the \"demo\" site";
             page["MetaKeywords"] = "demo, welcome";
             page["dc.subject"] = "Government information";
             page["Modified"] = new DateTime(2026, 11, 30, 16, 45, 0);
@@ -116,6 +116,7 @@ namespace Example
             list.Views.Add(view);
             list.Items.Add(Item(list.Fields, "Annual report", "docx", "http://localhost/docs/report.docx, Report", "1;#Jane Doe", "Published yearly"));
             list.Items.Add(Item(list.Fields, "Budget", "xlsx", "http://localhost/docs/budget.xlsx, Budget", "12;#John Roe", "Figures & tables"));
+            list.Items.Add(Item(list.Fields, "Plan", "pptx", "http://localhost/docs/plan.pptx, Plan", "1;#Jane Doe", null));
             web.Lists.Add(list);
 
             SPContext.Current = new SPContext { Site = Site, Web = web, ListItem = page };

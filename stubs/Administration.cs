@@ -1,6 +1,7 @@
 // Stand-in for SharePoint: the farm, its web service and web applications, held in memory.
-// Update and ApplyWebConfigModifications write no file: applying copies the modifications into
-// each web application's AppliedWebConfigModifications, what its web.config would hold.
+// Update and ApplyWebConfigModifications write no file: Update saves the modifications as they
+// stand, and applying copies the saved ones into each web application's
+// AppliedWebConfigModifications, what its web.config would hold.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -49,17 +50,20 @@ namespace Microsoft.SharePoint.Administration
         public Collection<SPWebConfigModification> WebConfigModifications { get; private set; }
         public List<SPWebApplication> WebApplications { get; private set; }
         public int UpdateCount { get; private set; }
+        private List<SPWebConfigModification> saved = new List<SPWebConfigModification>();
 
         public void Update()
         {
             UpdateCount++;
+            saved = WebConfigModifications.ToList();
         }
 
+        /// <summary>Writes the modifications saved by the last Update of the service and of each web application.</summary>
         public void ApplyWebConfigModifications()
         {
             foreach (SPWebApplication webApp in WebApplications)
             {
-                webApp.AppliedWebConfigModifications = WebConfigModifications.Concat(webApp.WebConfigModifications).ToList();
+                webApp.AppliedWebConfigModifications = saved.Concat(webApp.SavedWebConfigModifications).ToList();
             }
         }
     }
@@ -73,6 +77,7 @@ namespace Microsoft.SharePoint.Administration
             webService.WebApplications.Add(this);
             WebConfigModifications = new Collection<SPWebConfigModification>();
             AppliedWebConfigModifications = new List<SPWebConfigModification>();
+            SavedWebConfigModifications = new List<SPWebConfigModification>();
             IisSettings = new Dictionary<SPUrlZone, SPIisSettings>();
         }
 
@@ -85,12 +90,14 @@ namespace Microsoft.SharePoint.Administration
         public Collection<SPWebConfigModification> WebConfigModifications { get; private set; }
         /// <summary>What the web.config of this web application holds since the last apply.</summary>
         public List<SPWebConfigModification> AppliedWebConfigModifications { get; internal set; }
+        internal List<SPWebConfigModification> SavedWebConfigModifications { get; private set; }
         public Dictionary<SPUrlZone, SPIisSettings> IisSettings { get; private set; }
         public int UpdateCount { get; private set; }
 
         public void Update()
         {
             UpdateCount++;
+            SavedWebConfigModifications = WebConfigModifications.ToList();
         }
     }
 

@@ -18,7 +18,8 @@ namespace Microsoft.SharePoint.Publishing
 
         public static PublishingPage GetPublishingPage(SPListItem item)
         {
-            return item == null ? null : new PublishingPage(item);
+            if (item == null) throw new ArgumentNullException("item");
+            return new PublishingPage(item);
         }
 
         public SPListItem ListItem { get; private set; }

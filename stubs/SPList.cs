@@ -153,6 +153,11 @@ namespace Microsoft.SharePoint
             }
         }
 
+        public bool ContainsField(string name)
+        {
+            return Find(name) != null;
+        }
+
         internal SPField Find(string name)
         {
             return Find(f => f.InternalName == name) ?? Find(f => f.Title == name);

@@ -71,12 +71,12 @@ namespace Tests
         }
 
         [Fact]
-        public void WebAppActivationWithoutFeatureFolderLogsAndKeepsModificationsApplied()
+        public void WebAppActivationWithoutFeatureFolderLogsAndFailsWithModificationsApplied()
         {
             CLF20WebAppReceiver.Logger.LogSwitch = true;
             try
             {
-                string log = NewLogLines(() => new CLF20WebAppReceiver.CustomActions().FeatureActivated(DemoFarm.Properties(demo.WebApp, "Missing")));
+                string log = NewLogLines(() => Assert.Throws<DirectoryNotFoundException>(() => new CLF20WebAppReceiver.CustomActions().FeatureActivated(DemoFarm.Properties(demo.WebApp, "Missing"))));
                 Assert.Contains("In FeatureActivated() of CLF20WebAppReceiver.CustomActions: ", log);
                 Assert.Equal(2, demo.WebApp.AppliedWebConfigModifications.Count);
                 Assert.Empty(ZoneFiles(SPUrlZone.Default));
@@ -92,6 +92,8 @@ namespace Tests
         {
             CLF20WebAppReceiver.CustomActions receiver = new CLF20WebAppReceiver.CustomActions();
             SPFeatureReceiverProperties properties = DemoFarm.Properties(demo.WebApp, "CLF20WebApp");
+            DemoFarm.LayFeatureFile("CLF20WebApp", "JavaScript", "clf20.js");
+            DemoFarm.LayFeatureFile("CLF20WebApp", "App_Browsers", "compat.browser");
             SPWebConfigModification other = new SPWebConfigModification("other", "configuration") { Owner = "other" };
             demo.WebApp.WebConfigModifications.Add(other);
             receiver.FeatureActivated(properties);
@@ -99,12 +101,12 @@ namespace Tests
             receiver.FeatureDeactivating(properties);
             Assert.Equal(new[] { other }, demo.WebApp.WebConfigModifications);
             Assert.Equal(new[] { other }, demo.WebApp.AppliedWebConfigModifications);
-            Assert.Equal(1, demo.WebApp.UpdateCount);
+            Assert.Equal(2, demo.WebApp.UpdateCount);
 
             demo.WebApp.WebConfigModifications.Clear();
             receiver.FeatureDeactivating(properties);
             Assert.Equal(new[] { other }, demo.WebApp.AppliedWebConfigModifications);
-            Assert.Equal(1, demo.WebApp.UpdateCount);
+            Assert.Equal(2, demo.WebApp.UpdateCount);
         }
 
         [Fact]
@@ -131,7 +133,7 @@ namespace Tests
 
             demo.Site.RootWeb.ContentTypes.RemoveAll(c => c.Name == "CLF20PageLayout");
             root.SetAvailablePageLayouts(demo.Site.PageLayouts.ToArray(), true);
-            new CLF20DeploymentPackEventReceiver().FeatureActivated(DemoFarm.Properties(demo.Site, "CLF20DeploymentPack"));
+            Assert.Throws<ArgumentException>(() => new CLF20DeploymentPackEventReceiver().FeatureActivated(DemoFarm.Properties(demo.Site, "CLF20DeploymentPack")));
             Assert.Equal(3, root.GetAvailablePageLayouts().Length);
         }
 
@@ -155,6 +157,9 @@ namespace Tests
             SPWebConfigModification trust = Assert.Single(demo.WebApp.AppliedWebConfigModifications);
             Assert.Equal("WSS_Medium", trust.Value);
             Assert.Equal(new[] { "App_Browsers/App_Browsers.file", "CSS/BrowserSpecific/IEMenu6.css", "CSS/CSS.file", "JavaScript/JavaScript.file" }, ZoneFiles(SPUrlZone.Internet));
+
+            new LorveLix.FeatureReceiver().FeatureActivated(DemoFarm.Properties(demo.Site, "LorveLix"));
+            Assert.Single(demo.WebApp.WebConfigModifications);
         }
 
         [Fact]
@@ -162,10 +167,13 @@ namespace Tests
         {
             LorveLix.FeatureReceiver receiver = new LorveLix.FeatureReceiver();
             SPFeatureReceiverProperties properties = DemoFarm.Properties(demo.Site, "LorveLix");
-            SPWeb root = demo.Site.RootWeb, english = root.Webs[0], section = english.Webs[0];
+            SPWeb root = demo.Site.RootWeb, english = root.Webs[0], section = english.Webs[0], francais = root.Webs[1];
+            foreach (string folder in new[] { "App_Browsers", "JavaScript", "CSS" }) DemoFarm.LayFeatureFile("LorveLix", folder, folder + ".file");
             root.MasterUrl = "/sites/a/_catalogs/masterpage/custom.master";
+            demo.Site.Files.Add(root.MasterUrl);
             receiver.FeatureActivated(properties);
             english.AllProperties["OldMasterUrl"] = "/sites/b/_catalogs/masterpage/foreign.master";
+            francais.AllProperties["OldMasterUrl"] = "/sites/a/_catalogs/masterpage/missing.master";
             section.AllProperties.Clear();
 
             receiver.FeatureDeactivating(properties);
@@ -173,10 +181,13 @@ namespace Tests
             Assert.Equal("/sites/a/_catalogs/masterpage/custom.master", root.MasterUrl);
             Assert.Equal("/sites/a/_catalogs/masterpage/default.master", root.CustomMasterUrl);
             Assert.Equal("/sites/a/_catalogs/masterpage/default.master", english.MasterUrl);
+            Assert.Equal("/sites/a/_catalogs/masterpage/default.master", francais.MasterUrl);
             Assert.Equal("/sites/a/_catalogs/masterpage/default.master", section.MasterUrl);
             Assert.Equal("/sites/a/_catalogs/masterpage/default.master", section.CustomMasterUrl);
             Assert.Empty(root.AllProperties);
             Assert.Empty(english.AllProperties);
+            Assert.Empty(demo.WebApp.WebConfigModifications);
+            Assert.Empty(demo.WebApp.AppliedWebConfigModifications);
         }
     }
 }

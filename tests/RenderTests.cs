@@ -22,13 +22,18 @@ namespace Tests
         base.OnLoad(e);
     }
 </script>
-<form runat=""server""><lx:ListRollup runat=""server"" Text=""Resources"" ViewName=""Missing"" /></form>";
+<form runat=""server""><lx:ListRollup runat=""server"" Text=""Resources"" ViewName=""Missing"" /><div class=""empty""><lx:ListRollup runat=""server"" /></div></form>";
+
+        private const string NoItemPage = @"<%@ Page Language=""C#"" %>
+<%@ Register TagPrefix=""clf"" Namespace=""METATagsGenerator"" Assembly=""METATagsGenerator"" %>
+<div class=""modified""><clf:LastModifiedDate runat=""server"" /></div>";
 
         public PageFixture()
         {
             string root = Path.Combine(Path.GetTempPath(), "clf20-web-" + Guid.NewGuid().ToString("N"));
             Host = (TestHost)PageHost.Start(Path.Combine(root, "web"), typeof(TestHost));
             File.WriteAllText(Path.Combine(root, "web", "Errors.aspx"), ErrorsPage);
+            File.WriteAllText(Path.Combine(root, "web", "NoItem.aspx"), NoItemPage);
             Host.Setup(root);
             English = Host.Get("Default.aspx", "Lang=EN");
             French = Host.Get("Default.aspx", "Lang=FR");
@@ -56,6 +61,20 @@ namespace Tests
                 fields.Add(field);
             }
         }
+
+        public string GetWithoutListItem(string page)
+        {
+            SPListItem item = SPContext.Current.ListItem;
+            SPContext.Current.ListItem = null;
+            try
+            {
+                return Get(page, string.Empty);
+            }
+            finally
+            {
+                SPContext.Current.ListItem = item;
+            }
+        }
     }
 
     public class RenderTests : IClassFixture<PageFixture>
@@ -70,7 +89,7 @@ namespace Tests
         [Fact]
         public void MetaTagsComeFromMetaColumnsTitleDatesLanguageAndCreatorDefault()
         {
-            Assert.Contains("<meta name=\"dc.description\" content=\"Welcome page of the demo site\">", page.English);
+            Assert.Contains("<meta name=\"dc.description\" content=\"Welcome page of the &quot;demo&quot; site\">", page.English);
             Assert.Contains("<meta name=\"keywords\" content=\"demo, welcome\">", page.English);
             Assert.Contains("<meta name=\"dc.title\" content=\"Welcome\">", page.English);
             Assert.Contains("<meta name=\"dcterms.modified\" scheme=\"W3CDTF\" content=\"2026-11-30\">", page.English);
@@ -80,6 +99,9 @@ namespace Tests
             Assert.Contains("<meta name=\"dc.creator\" content=\"Government of Canada\">", page.English);
             Assert.Contains("<meta name=\"dc.language\" scheme=\"ISO639-2/T\" content=\"fra\">", page.French);
             Assert.Contains("<meta name=\"dc.creator\" content=\"Gouvernement du Canada\">", page.French);
+            string withoutCreator = page.Host.GetWithoutColumn("dc.creator", "Default.aspx", "Lang=EN");
+            Assert.Contains("<meta name=\"dc.title\" content=\"Welcome\">", withoutCreator);
+            Assert.Contains("<meta name=\"dc.creator\" content=\"\">", withoutCreator);
         }
 
         [Fact]
@@ -98,9 +120,10 @@ namespace Tests
         }
 
         [Fact]
-        public void LastModifiedDateIsWrittenAsIsoDate()
+        public void LastModifiedDateIsWrittenAsIsoDateAndNothingWithoutAPage()
         {
             Assert.Contains("<div class=\"modified\">2026-11-30</div>", page.English);
+            Assert.Contains("<div class=\"modified\"></div>", page.Host.GetWithoutListItem("NoItem.aspx"));
         }
 
         [Fact]
@@ -111,7 +134,10 @@ namespace Tests
                 + "<td headers='Created By'><a href = '/_layouts/userdisp.aspx?ID=1'>Jane Doe</a></td><td headers='Title'>Annual report</td>"
                 + "<td headers='Type'><Img Src= '/_layouts/images/icdocx.gif'></Img></td></tr>", page.English);
             Assert.Contains("<td headers='Notes'>Figures &amp; tables</td>", page.English);
-            Assert.Contains("<tr><td>System.ArgumentException: View &#39;Missing&#39; does not exist.", page.Host.Get("Errors.aspx", ""));
+            Assert.Contains("<tr><td headers='Notes'></td><td headers='URL'><a href = 'http://localhost/docs/plan.pptx'> Plan</a></td>", page.English);
+            string errors = page.Host.Get("Errors.aspx", "");
+            Assert.Contains("<tr><td>System.ArgumentException: View &#39;Missing&#39; does not exist.", errors);
+            Assert.Contains("<div class=\"empty\"></div>", errors);
         }
 
         [Fact]

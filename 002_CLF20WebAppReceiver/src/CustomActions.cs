@@ -100,7 +100,7 @@ namespace CLF20WebAppReceiver
             try
             {
                 // Assumes a web-application-scoped feature; any other parent makes the cast throw,
-                // which the catch logs without rethrowing.
+                // which the catch logs and rethrows.
                 SPWebApplication spWebApp = (SPWebApplication)properties.Feature.Parent;
                 Logger.WriteLog("spWebApp.Name: " + spWebApp.Name);
 
@@ -108,8 +108,9 @@ namespace CLF20WebAppReceiver
                 {
                     spWebApp.WebConfigModifications.Add(CreateModification(modEntry));
                 }
-                // Modifications are applied before files are copied; a copy failure below does not
-                // undo them, and the catch only logs it.
+                // Modifications are saved and applied before files are copied; a copy failure below
+                // does not undo them, and the catch logs and rethrows it.
+                spWebApp.Update();
                 spWebApp.WebService.ApplyWebConfigModifications();
 
                 // The feature's display name is used as its folder name under TEMPLATE\FEATURES,
@@ -159,6 +160,7 @@ namespace CLF20WebAppReceiver
             catch (Exception exc)
             {
                 Logger.WriteLog("In FeatureActivated() of CLF20WebAppReceiver.CustomActions: " + exc.Message);
+                throw;
             }
         }
 
@@ -199,11 +201,11 @@ namespace CLF20WebAppReceiver
                 // found, web.config is left untouched.
                 if (blnTemp)
                 {
-                    // Applies pending changes through the farm's web service and then persists the
-                    // web application, so the removal reaches web.config and survives.
+                    // Persists the web application and then applies the saved changes through the
+                    // farm's web service, so the removal reaches web.config and survives.
                     SPWebService spWebService = spWebApp.Farm.Services.GetValue<SPWebService>();
-                    spWebService.ApplyWebConfigModifications();
                     spWebApp.Update();
+                    spWebService.ApplyWebConfigModifications();
                 }
             }
             catch (Exception exc)

@@ -105,7 +105,7 @@ namespace METATagsGenerator
                 {
                     if (this.Page.Session["Lang"] != null)
                     {
-                        string sCurrentLang = this.Page.Session["Lang"].ToString();
+                        string sCurrentLang = this.Page.Session["Lang"].ToString().ToUpper();
                         if (sCurrentLang.Equals("EN"))
                         {
                             sImportantNoticeLink = "<a href=\"#\">Important Notices</a>";

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -13,7 +14,17 @@ namespace METATagsGenerator
         protected override void Render(HtmlTextWriter output)
         {
             SPContext _siteContext = SPContext.Current;
-            PublishingPage publishingPage = PublishingPage.GetPublishingPage(_siteContext.ListItem);
+            PublishingPage publishingPage = null;
+
+            try
+            {
+                publishingPage = PublishingPage.GetPublishingPage(_siteContext.ListItem);
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLog("In Render() of LastModifiedDate: " + ex.Message);
+                return;
+            }
 
             if (publishingPage != null)
             {

@@ -79,7 +79,7 @@ namespace METATagsGenerator
                     if (publishingPage.ListItem != null)
                     {
                         // Read dc.creator meta value from the default value column.
-                        SPField fieldDefVal = publishingPage.ListItem.Fields["dc.creator"];
+                        SPField fieldDefVal = publishingPage.ListItem.Fields.ContainsField("dc.creator") ? publishingPage.ListItem.Fields["dc.creator"] : null;
                         if (fieldDefVal != null)
                         {
                             string sDefVal = fieldDefVal.DefaultValue;
@@ -100,17 +100,17 @@ namespace METATagsGenerator
 
                     output.Write("<meta");
                     output.WriteAttribute("name", "dc.description");
-                    output.WriteAttribute("content", metaTagData.DcDescription);
+                    output.WriteAttribute("content", metaTagData.DcDescription, true);
                     output.Write(">\r\n\t");
 
                     output.Write("<meta");
                     output.WriteAttribute("name", "keywords");
-                    output.WriteAttribute("content", metaTagData.Keywords);
+                    output.WriteAttribute("content", metaTagData.Keywords, true);
                     output.Write(">\r\n\t");
 
                     output.Write("<meta");
                     output.WriteAttribute("name", "dc.title");
-                    output.WriteAttribute("content", metaTagData.DcTitle);
+                    output.WriteAttribute("content", metaTagData.DcTitle, true);
                     output.Write(">\r\n\t");
 
                     output.Write("<meta");
@@ -127,7 +127,7 @@ namespace METATagsGenerator
 
                     output.Write("<meta");
                     output.WriteAttribute("name", "dc.subject");
-                    output.WriteAttribute("content", metaTagData.DcSubject);
+                    output.WriteAttribute("content", metaTagData.DcSubject, true);
                     output.Write(">\r\n\t");
 
                     string sCurrentSiteLang = "EN";
@@ -137,7 +137,7 @@ namespace METATagsGenerator
                     output.Write("<meta");
                     output.WriteAttribute("name", "dc.language");
                     output.WriteAttribute("scheme", "ISO639-2/T");
-                    output.WriteAttribute("content", (sCurrentSiteLang.Equals("EN") ? "eng" : "fra"));
+                    output.WriteAttribute("content", (sCurrentSiteLang.ToUpper().Equals("EN") ? "eng" : "fra"));
                     output.Write(">\r\n\t");
 
                     output.Write("<meta");
@@ -147,11 +147,11 @@ namespace METATagsGenerator
                     if (sCreator.IndexOf(",") > -1)
                     {
                         string[] sCreators = sCreator.Split(',');
-                        output.WriteAttribute("content", (sCurrentSiteLang.ToUpper().Equals("EN") ? sCreators[0] : sCreators[1]));
+                        output.WriteAttribute("content", (sCurrentSiteLang.ToUpper().Equals("EN") ? sCreators[0] : sCreators[1]), true);
                     }
                     else
                     {
-                        output.WriteAttribute("content", metaTagData.DcCreator);
+                        output.WriteAttribute("content", metaTagData.DcCreator, true);
                     }
 
                     output.Write(">\r\n\t");

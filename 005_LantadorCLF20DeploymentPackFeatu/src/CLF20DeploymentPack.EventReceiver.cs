@@ -25,8 +25,8 @@ namespace Lantador.CLF20DeploymentPack.Features.CLF20DeploymentPack
         
         /// <summary>
         /// Runs when the feature is activated on a site collection; the Parent cast assumes site
-        /// scope. Any exception is caught and discarded, so a missing content type leaves
-        /// activation successful with layouts unchanged.
+        /// scope. Any exception is rethrown, so a missing content type fails activation with
+        /// layouts unchanged.
         /// </summary>
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
@@ -40,7 +40,7 @@ namespace Lantador.CLF20DeploymentPack.Features.CLF20DeploymentPack
             }
             catch (Exception)
             {
-                
+                throw;
             }
         }
 

@@ -46,7 +46,7 @@ namespace LorveLix
 
             set { viewName = value; }
         }
-        private static string strContent = "";
+        private string strContent = "";
 
         protected override void RenderWebPart(HtmlTextWriter output)
         {
@@ -69,17 +69,17 @@ namespace LorveLix
                 SPWeb bweb = Microsoft.SharePoint.WebControls.SPControl.GetContextWeb(Context);
                 strContent = "<table width='100%'  dir='ltr' summary='this is a list table'>";
 
-                SPList listC = bweb.Lists[Text];
-
                 if (ViewName != "")
                 {
                     try
                     {
+                        SPList listC = bweb.Lists[Text];
                         SPView lsView = listC.Views[ViewName];
 
                         SPListItemCollection collListItems = listC.GetItems(lsView);
                         SPViewFieldCollection collViewFields = lsView.ViewFields;
                         System.Collections.Specialized.StringCollection listFields = collViewFields.ToStringCollection();
+                        splist = new string[listFields.Count];
                         strContent = strContent + "<tr>";
                         foreach (string oViewField in listFields)
                         {
@@ -118,7 +118,12 @@ namespace LorveLix
                                     else
                                         strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i].ToString()) + "'>" + SPHttpUtility.HtmlEncode(listItem[splist[i]].ToString()) + "</td>";
                                 }
-                                catch { }
+                                catch
+                                {
+                                    // An empty or unreadable cell keeps its place under its header.
+                                    if (splist[i] != null)
+                                        strContent = strContent + "<td headers='" + SPHttpUtility.HtmlEncode(splist[i]) + "'></td>";
+                                }
                             }
                             strContent = strContent + "</tr>";
                         }

@@ -193,6 +193,16 @@ namespace LorveLix
                     {
                     }
                 }
+
+                // The trust level added on activation is found by its owner and removed.
+                SPWebApplication webApp = site.WebApplication;
+                foreach (SPWebConfigModification modification in new List<SPWebConfigModification>(webApp.WebConfigModifications))
+                {
+                    if (modification.Owner == typeof(FeatureReceiver).FullName)
+                        webApp.WebConfigModifications.Remove(modification);
+                }
+                webApp.Update();
+                SPFarm.Local.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
             }
         }
 
@@ -223,6 +233,8 @@ namespace LorveLix
             {
                 ProcessSubWebs(subWeb, isActivation);
             }
+            // Every web handed in was opened from a Webs collection.
+            web.Dispose();
         }
 
         private void DeactivateWeb(SPWeb web)
@@ -233,8 +245,9 @@ namespace LorveLix
                 try
                 {
                     // Reading Exists makes GetFile throw ArgumentException for a malformed or
-                    // foreign URL; only then does the catch fall back to default.master.
-                    bool dummy = web.GetFile(oldMaster).Exists;
+                    // foreign URL, and a missing file throws it here; then the catch falls back to
+                    // default.master.
+                    if (!web.GetFile(oldMaster).Exists) throw new ArgumentException(oldMaster);
                     web.MasterUrl = oldMaster;
                 }
                 catch (ArgumentException)
@@ -250,7 +263,7 @@ namespace LorveLix
                 string oldCustomMaster = web.AllProperties["OldCustomMasterUrl"].ToString();
                 try
                 {
-                    bool dummy = web.GetFile(oldCustomMaster).Exists;
+                    if (!web.GetFile(oldCustomMaster).Exists) throw new ArgumentException(oldCustomMaster);
                     web.CustomMasterUrl = web.AllProperties["OldCustomMasterUrl"].ToString();
                 }
                 catch (ArgumentException)
@@ -332,6 +345,7 @@ namespace LorveLix
             catch (Exception ex)
             {
                 Logger.WriteLog("In FeatureActivated() of CLF20WebAppReceiver.CustomActions: " + ex.Message);
+                throw;
             }
         }
 
@@ -350,15 +364,16 @@ namespace LorveLix
                 // adds or overwrites that attribute.
                 SPWebConfigModification webconfigmodification = new SPWebConfigModification("level", "configuration/system.web/trust");
                 webconfigmodification.Value = "WSS_Medium";
-                // Owner identifies these entries so they can be found and removed by owner later.
+                // Owner identifies these entries so deactivation can find and remove them by owner.
                 webconfigmodification.Owner = typeof(FeatureReceiver).FullName;
                 webconfigmodification.Sequence = 1;
                 webconfigmodification.Type = SPWebConfigModification.SPWebConfigModificationType.EnsureAttribute;
-                collection.Add(webconfigmodification);
+                if (!collection.Contains(webconfigmodification))
+                    collection.Add(webconfigmodification);
 
-                // Apply those changes to all Web servers in the farm
-                SPFarm.Local.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
+                // Save the web application, then apply those changes to all Web servers in the farm
                 webApp.Update();
+                SPFarm.Local.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
                 #endregion
 
             }
