@@ -28,10 +28,7 @@ namespace METATagsGenerator
 
             if (publishingPage != null)
             {
-                
-                string num = publishingPage.LastModifiedDate.ToString("yyyy-MM-dd");
-
-                output.Write(num);
+                output.Write(publishingPage.LastModifiedDate.ToString("yyyy-MM-dd"));
 
             }//end if (publishingPage != null)
         }//end method
