@@ -56,7 +56,7 @@ namespace Lantador.CLF20DeploymentPack.Features.CLF20DeploymentPack
             {
                 Path = "configuration/SharePoint/SafeMode/PageParserPaths",
                 Name = "PageParserPath[@VirtualPath='/_catalogs/masterpage/CLF20Eng.master'][@CompilationMode='Always'][@AllowServerSideScript='true']",
-                Sequence = (uint)0,
+                Sequence = 0,
                 Owner = typeof(CLF20DeploymentPackEventReceiver).FullName,
                 Type = SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode,
                 Value = "<PageParserPath VirtualPath='/_catalogs/masterpage/CLF20Eng.master' CompilationMode='Always' AllowServerSideScript='true' />"
@@ -68,7 +68,7 @@ namespace Lantador.CLF20DeploymentPack.Features.CLF20DeploymentPack
             {
                 Path = "configuration/SharePoint/SafeMode/PageParserPaths",
                 Name = "PageParserPath[@VirtualPath='/_catalogs/masterpage/CLF20Fra.master'][@CompilationMode='Always'][@AllowServerSideScript='true']",
-                Sequence = (uint)1,
+                Sequence = 1,
                 Owner = typeof(CLF20DeploymentPackEventReceiver).FullName,
                 Type = SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode,
                 Value = "<PageParserPath VirtualPath='/_catalogs/masterpage/CLF20Fra.master' CompilationMode='Always' AllowServerSideScript='true' />"
