@@ -301,16 +301,16 @@ namespace LorveLix
                 // Source files are read from the feature's own folder under the setup Template
                 // path, named by the feature's display name, so that name must match the folder.
                 string fullPath = String.Format(@"{0}\FEATURES\{1}\", SPUtility.GetGenericSetupPath(@"Template"), featureFolderName);
-                string[] array = new string[3] { "App_Browsers", "JavaScript", "CSS" };
-                for (int i = 0; i < array.Length; i++)
+                string[] subFolders = new string[] { "App_Browsers", "JavaScript", "CSS" };
+                for (int i = 0; i < subFolders.Length; i++)
                 {
-                    string sourcePath = Path.Combine(fullPath, array[i]);
+                    string sourcePath = Path.Combine(fullPath, subFolders[i]);
                     // Files are copied into every IIS zone's folder because each zone has its own
                     // physical web application directory.
                     foreach (SPUrlZone zone in webApp.IisSettings.Keys)
                     {
-                        SPIisSettings zoneILoginSetting = webApp.IisSettings[zone];
-                        string destPath = Path.Combine(zoneILoginSetting.Path.ToString(), array[i]);
+                        SPIisSettings iisSettings = webApp.IisSettings[zone];
+                        string destPath = Path.Combine(iisSettings.Path.ToString(), subFolders[i]);
                         
                         string[] fileList = Directory.GetFiles(sourcePath, "*.*");
                         foreach (string file in fileList)
@@ -321,7 +321,7 @@ namespace LorveLix
                                 Directory.CreateDirectory(destPath);
                             // For the CSS set a BrowserSpecific subfolder is created on every
                             // file; CreateDirectory does nothing when it already exists.
-                            if(array[i].ToString() == "CSS")
+                            if(subFolders[i] == "CSS")
                             {
                                 browsersPath = Path.Combine(destPath, @"BrowserSpecific");
                                 Directory.CreateDirectory(browsersPath);
