@@ -42,7 +42,7 @@ namespace LorveLix
 
         public string ViewName
         {
-            get { return (string)viewName; }
+            get { return viewName; }
 
             set { viewName = value; }
         }
