@@ -20,27 +20,22 @@ namespace CLF20FeatureReceiver
                 // If Feature is null, this line throws. The catch block then logs only the
                 // exception message.
                 Logger.WriteLog("properties.Feature.Parent==null: " + Convert.ToString(properties.Feature.Parent == null));
-                return;
             }
             catch (System.Exception ex)
             {
                 // Failures are logged and swallowed, so installation never fails because of this
                 // receiver.
                 Logger.WriteLog(ex.Message);
-                return;
             }
         }
         public override void FeatureUninstalling(SPFeatureReceiverProperties properties)
         {
-            return;
         }
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
-            return;
         }
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
         {
-            return;
         }
     }
 }
