@@ -169,8 +169,7 @@ namespace METATagsGenerator
        
         private string CreateLink(string sUrl, string sText)
         {
-            string link = "<span><a class=\"ms-sitemapdirectional\" href=\"" + HttpUtility.HtmlAttributeEncode(sUrl) + "\">" + HttpUtility.HtmlEncode(sText) + "</a></span>";
-            return link;
+            return "<span><a class=\"ms-sitemapdirectional\" href=\"" + HttpUtility.HtmlAttributeEncode(sUrl) + "\">" + HttpUtility.HtmlEncode(sText) + "</a></span>";
         }
 
     }//end class
