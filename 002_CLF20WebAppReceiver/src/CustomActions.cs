@@ -146,8 +146,7 @@ namespace CLF20WebAppReceiver
 
                             // The destination folder is created only when there is at least one
                             // file to copy into it.
-                            bool blnDestPathExists = Directory.Exists(sDestPath);
-                            if (!blnDestPathExists)
+                            if (!Directory.Exists(sDestPath))
                             {
                                 Directory.CreateDirectory(sDestPath);
                             }
